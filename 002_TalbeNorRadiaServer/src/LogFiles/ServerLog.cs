@@ -8,12 +8,6 @@ using System.Linq;
 namespace TalbeNor.Radia.Server.LogFiles
 {
     /// <summary>
-    /// Reports a message, a current value and a maximum. The first call of a read passes 0 for
-    /// both, before the size is known.
-    /// </summary>
-    public delegate void ServerLogProgress(string message, int current, int max);
-
-    /// <summary>
     /// Key of the line index. An empty procId is reserved for the per-address entry that holds
     /// every line of that address.
     /// </summary>

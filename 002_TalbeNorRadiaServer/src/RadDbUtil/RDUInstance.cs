@@ -95,7 +95,7 @@ namespace TalbeNor.Radia.Server.RadDbUtil
 			this._instanceLine=instanceLine;
 			this.parseInstanceLine(this._instanceLine);
 		}
-		private uint getCrc32ValueFromByteArray(byte[] inArray)
+		internal static uint getCrc32ValueFromByteArray(byte[] inArray)
 		{
 			uint crcRetVal=0;
             using (MemoryStream ms = new MemoryStream(inArray))
