@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Windows.Forms;
 using TalbeNor.Radia.Server.GUI;
 using TalbeNor.Radia.Server.RadDbUtil;
@@ -6,17 +5,6 @@ using Xunit;
 
 namespace RadiaServerTool.Tests
 {
-    /// <summary>
-    /// Reaches the controls a user works with on a form.
-    /// </summary>
-    public static class FormParts
-    {
-        public static T Get<T>(object form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-        }
-    }
-
     [Collection("GUI")]
     public class RadiaInstanceEditorDialogTests
     {
