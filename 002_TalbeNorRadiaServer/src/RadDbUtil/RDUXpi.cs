@@ -11,7 +11,6 @@ namespace TalbeNor.Radia.Server.RadDbUtil
     /// </summary>
     public class RDUXpi
     {
-        private RDUXpc _templates;
         private Dictionary<string, Dictionary<string, Dictionary<string, RDUInstance>>> _domains;
 
         private RDUXpi()
@@ -24,11 +23,10 @@ namespace TalbeNor.Radia.Server.RadDbUtil
         /// </summary>
         public RDUXpi(RDUXpc classTemplates, string pathToXpi) : this()
         {
-            _templates = classTemplates;
             foreach (string line in File.ReadAllLines(pathToXpi))
             {
                 if (line.Length > 0)
-                    addInstance(new RDUInstance(_templates, this, line));
+                    addInstance(new RDUInstance(classTemplates, this, line));
             }
         }
 
