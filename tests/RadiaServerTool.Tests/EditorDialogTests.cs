@@ -44,5 +44,23 @@ namespace RadiaServerTool.Tests
             Assert.False(FormParts.Get<TextBox>(dialog, "txtContains").Enabled);
             dialog.Close();
         }
+
+        [Fact]
+        public void EditorDialog_WithoutAnInstanceFirstKeepsTypedCharactersInOrder()
+        {
+            RadiaInstanceEditorDialog dialog = new RadiaInstanceEditorDialog();
+            dialog.displayInstance = new RDUFile(SampleExport.Write(SampleLogs.NewFolder())).getInstanceByFdci("SOFTWARE.PACKAGE.APP");
+            dialog.Show();
+            ListView list = FormParts.Get<ListView>(dialog, "listInstance");
+            list.Items[5].Selected = true;
+            TextBox box = FormParts.Get<TextBox>(dialog, "txtContains");
+            box.SelectionStart = box.TextLength;
+            foreach (char typed in "345")
+                box.SelectedText = typed.ToString();
+            Assert.Equal("20150102345", box.Text);
+            Assert.Equal("20150102345", list.Items[5].SubItems[1].Text);
+            Assert.True(list.Items[5].Selected);
+            dialog.Close();
+        }
     }
 }

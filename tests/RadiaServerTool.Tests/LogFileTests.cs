@@ -103,6 +103,8 @@ namespace RadiaServerTool.Tests
             ServerLog log = new ServerLog(SampleLogs.Write(SampleLogs.NewFolder(), "nvdmr001.log", SampleLogs.ServerLines));
             Assert.Throws<KeyNotFoundException>(() => log.getLinesByIpAddress("192.0.2.1"));
             Assert.Throws<KeyNotFoundException>(() => log.getLinesByIpAndId("10.0.0.10", "99"));
+            Assert.Empty(new ServerLog(SampleLogs.Write(SampleLogs.NewFolder(), "nvdmr002.log", new string[0])).getIps());
+            Assert.Equal("09:59:00", new ServerLog(SampleLogs.Write(SampleLogs.NewFolder(), "nvdmr003.log", SampleLogs.ServerLines.Take(1).ToArray())).startTime);
         }
     }
 
@@ -123,6 +125,10 @@ namespace RadiaServerTool.Tests
             Assert.Equal(3, log.getLinesByIpAndNodeName("10.0.0.20", "SOFTWARE (123)").Count);
             Assert.Empty(log.getLinesByIpAndNodeName("10.0.0.20", "PATCH (7)"));
             Assert.Empty(log.getLinesByIpAddress("192.0.2.1"));
+
+            string[] again = SampleLogs.RadishLines.Concat(SampleLogs.RadishLines.Take(1)).ToArray();
+            log = new RadishLog(SampleLogs.Write(SampleLogs.NewFolder(), "radish.log", again));
+            Assert.Equal(new[] { again[0], again[1], again[4], again[5] }, log.getLinesByIpAddress("10.0.0.20"));
         }
     }
 

@@ -13,7 +13,7 @@ namespace TalbeNor.Radia.Server.GUI
     {
         private Boolean             _changes;
         private RadDbUtil.RDUInstance   _displayInstance;
-        private List<KeyValuePair<string, string>>  _displayList;
+        private List<KeyValuePair<string, string>>  _displayList = new List<KeyValuePair<string, string>>();
         private System.ComponentModel.IContainer components;
         private GroupBox grpContains;
         private TextBox txtContains;
@@ -177,9 +177,10 @@ namespace TalbeNor.Radia.Server.GUI
                 int oldIndex = _displayList.IndexOf(oldEntry);
                 _displayList[oldIndex] = newEntry;
                 changes = true;
-                // UpdateView rebuilds the items and drops the selection, so the edited row is
-                // selected again.
-                UpdateView(oldIndex);
+                // Only the edited row is updated: a rebuild would drop the selection, which
+                // empties the box and moves the caret while the user types.
+                listInstance.Items[oldIndex].Tag = newEntry;
+                listInstance.Items[oldIndex].SubItems[1].Text = newEntry.Value;
             }
         }
 

@@ -153,7 +153,7 @@ namespace TalbeNor.Radia.Server.LogFiles
             {
                 using (StreamReader sr = new StreamReader(fs))
                 {
-                    firstLine = sr.ReadLine();
+                    firstLine = sr.ReadLine() ?? string.Empty;
                     // The tail chunk is at most 2048 bytes, or the whole file if it is smaller.
                     // Its first line may be cut mid-line, but only the last line read is kept.
                     sr.BaseStream.Seek(-Math.Min(2048, sr.BaseStream.Length), SeekOrigin.End);
@@ -254,6 +254,8 @@ namespace TalbeNor.Radia.Server.LogFiles
                         LocationList.Add(i);
                         _lineIndex.Add(newkey, LocationList);
                     }
+                    else
+                    { _lineIndex[newkey].Add(i); }
 
                 }
                 else

@@ -137,8 +137,9 @@ namespace TalbeNor.Radia.Server.LogFiles
             {
                 using (StreamReader sr = new StreamReader(fs))
                 {
-                    firstLine = sr.ReadLine();
-                    secondLine = sr.ReadLine();
+                    // An empty or one-line log has no first or second line to match.
+                    firstLine = sr.ReadLine() ?? string.Empty;
+                    secondLine = sr.ReadLine() ?? string.Empty;
                     // The tail chunk is at most 2048 bytes, or the whole file if it is smaller.
                     // Only the last line read is kept.
                     sr.BaseStream.Seek(-Math.Min(2048, sr.BaseStream.Length), SeekOrigin.End);
