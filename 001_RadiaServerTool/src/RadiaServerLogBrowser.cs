@@ -19,7 +19,7 @@ namespace RadiaServerTool {
     public partial class RadiaServerLogBrowser : Form {
         /// <summary>
         /// Location name to its server logs, sorted by start time. "Local RCS" is the reserved name
-        /// for the local install; a registry location with that name would collide with it.
+        /// for the local install; a registry location with that name replaces it.
         /// </summary>
         Dictionary<string, List<ServerLog>> _logLocations = new Dictionary<string, List<ServerLog>>();
         Dictionary<string, List<RadishLog>> _radishLocations = new Dictionary<string, List<RadishLog>>();
@@ -84,6 +84,7 @@ namespace RadiaServerTool {
             }
 
             int iUnclutter = Convert.ToInt32(oKey.GetValue("Unclutter", 0));
+            oKey.Close();
             if (iUnclutter == 0)
             {
                 unclutterLogToolStripMenuItem.Checked = false;
@@ -137,6 +138,7 @@ namespace RadiaServerTool {
 
                     if (_logLocations.ContainsKey(keyName)) {
                         _logLocations.Remove(keyName);
+                        _radishLocations.Remove(keyName);
                     }
                     // Each subkey holds "Path" and, for shares, optional "User", "Pass" and
                     // "Domain". Subkeys without "Path" are skipped entirely.
@@ -218,7 +220,9 @@ namespace RadiaServerTool {
                         _radishLocations.Add(keyName, _getRadishLogsByDirectory(logDir));
 
                     }
+                    rk.Close();
                 }
+                oKey.Close();
             }
 
             // A count of 0 with position 0 empties the progress bar.
@@ -802,6 +806,7 @@ namespace RadiaServerTool {
                 oKey.SetValue("Unclutter", 0, RegistryValueKind.DWord);
 
             oKey.Flush();
+            oKey.Close();
         }
 
         /// <summary>
