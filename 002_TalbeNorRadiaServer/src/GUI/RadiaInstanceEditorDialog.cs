@@ -75,7 +75,6 @@ namespace TalbeNor.Radia.Server.GUI
 
         private void cloneList()
         {
-            _displayList = new List<KeyValuePair<string, string>>(_displayInstance.attributes.Count);
             // KeyValuePair is a struct, so the array holds copies and edits to _displayList do not
             // reach the instance.
             KeyValuePair<string, string>[] array = new KeyValuePair<string, string>[_displayInstance.attributes.Count];

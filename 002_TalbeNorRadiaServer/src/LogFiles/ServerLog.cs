@@ -440,7 +440,7 @@ namespace TalbeNor.Radia.Server.LogFiles
             if (!logRead)
             { readLog(); }
 
-            List<string> ips = new List<string>();
+            List<string> procIds = new List<string>();
 
             foreach (IndexKey newKey in _lineIndex.Keys)
             {
@@ -448,11 +448,11 @@ namespace TalbeNor.Radia.Server.LogFiles
                     !(newKey.procId.Equals("")))
                 {
                     // Returns "ip/procId" strings in the form the ...ByProcKey methods split.
-                    ips.Add(string.Format("{0}/{1}", newKey.ipAddress, newKey.procId));
+                    procIds.Add(string.Format("{0}/{1}", newKey.ipAddress, newKey.procId));
                 }
             }
 
-            return ips;
+            return procIds;
         }
 
         /// <summary>

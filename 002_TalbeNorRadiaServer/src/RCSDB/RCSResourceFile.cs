@@ -90,11 +90,11 @@ namespace TalbeNor.Radia.Server.RCSDB
         {
             // Example: "ABC1234567" pads to "00000ABC1234567" and maps to "0000\0ABC1234.567".
             // Characters past the 15th are not used.
-            string nl = Path.GetFileName(fileName).PadLeft(15,'0');
-            string rt = nl.Substring(0, 4);
-            string at = nl.Substring(4, 8);
-            string bt = nl.Substring(12, 3);
-            return string.Format(@"{0}\{1}.{2}", rt, at, bt);
+            string paddedName = Path.GetFileName(fileName).PadLeft(15,'0');
+            string directory = paddedName.Substring(0, 4);
+            string baseName = paddedName.Substring(4, 8);
+            string extension = paddedName.Substring(12, 3);
+            return string.Format(@"{0}\{1}.{2}", directory, baseName, extension);
         }
 
         public string saveInProxyBaseDir(string proxyBaseDir)

@@ -39,10 +39,10 @@ namespace TalbeNor.Radia.Server.RadDbUtil
             // Each match is one key="value" pair, with or without a leading comma; the lazy
             // quantifiers end a value at its next double quote.
             Regex firstRegex = new Regex(@"(?:^|,)(.*?="".*?"")", RegexOptions.Compiled);
-            MatchCollection MatchCollection = firstRegex.Matches(line);
-            foreach(Match Match in MatchCollection)
+            MatchCollection matches = firstRegex.Matches(line);
+            foreach(Match match in matches)
             {
-                string keyValue = Match.Value.TrimStart(new char[] {','});
+                string keyValue = match.Value.TrimStart(new char[] {','});
                 if(keyValue.Length>0)
                 {
                     int firstEQ = keyValue.IndexOf('=');

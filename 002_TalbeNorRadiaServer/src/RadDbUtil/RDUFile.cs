@@ -223,7 +223,7 @@ namespace TalbeNor.Radia.Server.RadDbUtil
             // object id are listed together.
             RDUInstance[] acpFileInstances=_xpi.getInstancesByDCIContains(acpInstance.DOMAIN, "FILE", acpInstance.OBJECTID);
             RDUInstance[] msiInstances=_xpi.getInstancesByDCIContains(pkgInstance.DOMAIN, "MSI", pkgInstance.OBJECTID);
-            RDUInstance[] msiacpidxFileInstancesRaw=System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(acpFileInstances, msiInstances));
+            RDUInstance[] msiacpidxFileInstancesRaw=acpFileInstances.Concat(msiInstances).ToArray();
             // FILE instances are always kept; MSI instances are dropped when they are the
             // msiacp.idx file itself or a .MST transform.
             RDUInstance[] msiacpidxFileInstances=msiacpidxFileInstancesRaw

@@ -235,7 +235,7 @@ namespace TalbeNor.Radia.Server.RadDbUtil
 
 
 
-				List<string> retVal = new System.Collections.Generic.List<string>();
+				List<string> retVal = new List<string>();
 
                 // The first four attributes are skipped by position, not by name.
                 for (int i = 4; i < this.attributes.Count; i++)
@@ -267,12 +267,10 @@ namespace TalbeNor.Radia.Server.RadDbUtil
 		{
 			get
 			{
-				string sRet="";
 				string sDate = getAttributeByName("ZOBJDATE");
 				string sTime = getAttributeByName("ZOBJTIME");
 				// ZOBJDATE is split as four, two and two characters; shorter dates throw.
-				sRet=string.Format("{0}/{1}/{2} {3}",sDate.Substring(0,4),sDate.Substring(4,2),sDate.Substring(6,2),sTime);
-				return sRet;
+				return string.Format("{0}/{1}/{2} {3}",sDate.Substring(0,4),sDate.Substring(4,2),sDate.Substring(6,2),sTime);
 			}
 		}
 		
@@ -344,7 +342,7 @@ namespace TalbeNor.Radia.Server.RadDbUtil
 		public void renameInstanceByCrcValue(string packageOID, string crcSourceAttribute)
 		{
 			// A missing attribute hashes the empty string.
-			byte[] sourceValue = System.Text.ASCIIEncoding.UTF8.GetBytes(getValueForKey(crcSourceAttribute));
+			byte[] sourceValue = Encoding.UTF8.GetBytes(getValueForKey(crcSourceAttribute));
 			uint crcValue=getCrc32ValueFromByteArray(sourceValue);
 
 			// E.g. package "ABC" with CRC 0x1A2B gives "ABC_00001A2B".

@@ -110,9 +110,7 @@ namespace TalbeNor.Radia.Server.RadDbUtil
 
         private ushort readUshortBigEndian(BinaryReader br)
         {
-            byte[] ushortBytes = new byte[2];
-
-            ushortBytes = br.ReadBytes(2);
+            byte[] ushortBytes = br.ReadBytes(2);
             // BitConverter uses host byte order, and this reversal assumes a little-endian host.
             // File bytes 00 58 give 0x0058 = 88.
             Array.Reverse(ushortBytes);
@@ -122,27 +120,25 @@ namespace TalbeNor.Radia.Server.RadDbUtil
         private void writeUshortBigEndian(BinaryWriter bw, ushort value)
         {
             // convert from little endian to big endian
-            byte[] xx = BitConverter.GetBytes(value);
+            byte[] valueBytes = BitConverter.GetBytes(value);
             // Reversed so the file gets the most significant byte first, matching
             // readUshortBigEndian.
-            Array.Reverse(xx);
-            bw.Write(xx);
+            Array.Reverse(valueBytes);
+            bw.Write(valueBytes);
         }
 
         private uint readUintBigEndian(BinaryReader br)
         {
-            byte[] uintBytes = new byte[4];
-
-            uintBytes = br.ReadBytes(4);
+            byte[] uintBytes = br.ReadBytes(4);
             Array.Reverse(uintBytes);
             return BitConverter.ToUInt32(uintBytes, 0);
         }
 
         private void writeUintBigEndian(BinaryWriter bw, uint value)
         {
-            byte[] xx = BitConverter.GetBytes(value);
-            Array.Reverse(xx);
-            bw.Write(xx);
+            byte[] valueBytes = BitConverter.GetBytes(value);
+            Array.Reverse(valueBytes);
+            bw.Write(valueBytes);
         }
 
         /// <summary>
