@@ -25,11 +25,11 @@ namespace RadiaServerTool {
         private TalbeNor.Windows.Gui.SyntaxHighlightingTextBox richTextMain;
         private System.Windows.Forms.ToolStripMenuItem optionsToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem unclutterLogToolStripMenuItem;
-        private System.Windows.Forms.TabControl tpRadish;
+        private System.Windows.Forms.TabControl tabMain;
         private System.Windows.Forms.TabPage tpRCS;
         private System.Windows.Forms.Label lblIPFilter;
         private System.Windows.Forms.TextBox txtIPFilter;
-        private System.Windows.Forms.TabPage tabPage2;
+        private System.Windows.Forms.TabPage tpRadish;
         private System.Windows.Forms.TreeView treeRadish;
 
         /// <summary>
@@ -66,12 +66,12 @@ namespace RadiaServerTool {
             this.toolStripLabelMessage = new System.Windows.Forms.ToolStripStatusLabel();
             this.toolStripProgressBar = new System.Windows.Forms.ToolStripProgressBar();
             this.splitMain = new System.Windows.Forms.SplitContainer();
-            this.tpRadish = new System.Windows.Forms.TabControl();
+            this.tabMain = new System.Windows.Forms.TabControl();
             this.tpRCS = new System.Windows.Forms.TabPage();
             this.lblIPFilter = new System.Windows.Forms.Label();
             this.treeMain = new System.Windows.Forms.TreeView();
             this.txtIPFilter = new System.Windows.Forms.TextBox();
-            this.tabPage2 = new System.Windows.Forms.TabPage();
+            this.tpRadish = new System.Windows.Forms.TabPage();
             this.treeRadish = new System.Windows.Forms.TreeView();
             this.richTextMain = new TalbeNor.Windows.Gui.SyntaxHighlightingTextBox();
             this.menuMain.SuspendLayout();
@@ -80,9 +80,9 @@ namespace RadiaServerTool {
             this.splitMain.Panel1.SuspendLayout();
             this.splitMain.Panel2.SuspendLayout();
             this.splitMain.SuspendLayout();
-            this.tpRadish.SuspendLayout();
+            this.tabMain.SuspendLayout();
             this.tpRCS.SuspendLayout();
-            this.tabPage2.SuspendLayout();
+            this.tpRadish.SuspendLayout();
             this.SuspendLayout();
             // 
             // menuMain
@@ -204,7 +204,7 @@ namespace RadiaServerTool {
             // 
             // splitMain.Panel1
             // 
-            this.splitMain.Panel1.Controls.Add(this.tpRadish);
+            this.splitMain.Panel1.Controls.Add(this.tabMain);
             // 
             // splitMain.Panel2
             // 
@@ -213,16 +213,16 @@ namespace RadiaServerTool {
             this.splitMain.SplitterDistance = 298;
             this.splitMain.TabIndex = 2;
             // 
-            // tpRadish
+            // tabMain
             // 
-            this.tpRadish.Controls.Add(this.tpRCS);
-            this.tpRadish.Controls.Add(this.tabPage2);
-            this.tpRadish.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.tpRadish.Location = new System.Drawing.Point(0, 0);
-            this.tpRadish.Name = "tpRadish";
-            this.tpRadish.SelectedIndex = 0;
-            this.tpRadish.Size = new System.Drawing.Size(298, 756);
-            this.tpRadish.TabIndex = 5;
+            this.tabMain.Controls.Add(this.tpRCS);
+            this.tabMain.Controls.Add(this.tpRadish);
+            this.tabMain.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.tabMain.Location = new System.Drawing.Point(0, 0);
+            this.tabMain.Name = "tabMain";
+            this.tabMain.SelectedIndex = 0;
+            this.tabMain.Size = new System.Drawing.Size(298, 756);
+            this.tabMain.TabIndex = 5;
             // 
             // tpRCS
             // 
@@ -272,16 +272,16 @@ namespace RadiaServerTool {
             this.txtIPFilter.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txtIPFilter_KeyDown);
             this.txtIPFilter.Leave += new System.EventHandler(this.txtIPFilter_Leave);
             // 
-            // tabPage2
+            // tpRadish
             // 
-            this.tabPage2.Controls.Add(this.treeRadish);
-            this.tabPage2.Location = new System.Drawing.Point(4, 22);
-            this.tabPage2.Name = "tabPage2";
-            this.tabPage2.Padding = new System.Windows.Forms.Padding(3);
-            this.tabPage2.Size = new System.Drawing.Size(290, 730);
-            this.tabPage2.TabIndex = 1;
-            this.tabPage2.Text = "Radish";
-            this.tabPage2.UseVisualStyleBackColor = true;
+            this.tpRadish.Controls.Add(this.treeRadish);
+            this.tpRadish.Location = new System.Drawing.Point(4, 22);
+            this.tpRadish.Name = "tpRadish";
+            this.tpRadish.Padding = new System.Windows.Forms.Padding(3);
+            this.tpRadish.Size = new System.Drawing.Size(290, 730);
+            this.tpRadish.TabIndex = 1;
+            this.tpRadish.Text = "Radish";
+            this.tpRadish.UseVisualStyleBackColor = true;
             // 
             // treeRadish
             // 
@@ -325,10 +325,10 @@ namespace RadiaServerTool {
             this.splitMain.Panel2.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.splitMain)).EndInit();
             this.splitMain.ResumeLayout(false);
-            this.tpRadish.ResumeLayout(false);
+            this.tabMain.ResumeLayout(false);
             this.tpRCS.ResumeLayout(false);
             this.tpRCS.PerformLayout();
-            this.tabPage2.ResumeLayout(false);
+            this.tpRadish.ResumeLayout(false);
             this.ResumeLayout(false);
             this.PerformLayout();
 

@@ -35,10 +35,10 @@ namespace RadiaServerTool {
         /// </summary>
         public RadiaServerLogBrowser() {
             treeviewIcons = new ImageList();
-            treeviewIcons.Images.Add("iconFolder", (System.Drawing.Image)RadiaServerTool.Properties.Resources.iconFolder);
-            treeviewIcons.Images.Add("iconLog", (System.Drawing.Image)RadiaServerTool.Properties.Resources.iconLog);
-            treeviewIcons.Images.Add("iconIP", (System.Drawing.Image)RadiaServerTool.Properties.Resources.iconIP);
-            treeviewIcons.Images.Add("iconProc", (System.Drawing.Image)RadiaServerTool.Properties.Resources.iconProc);
+            treeviewIcons.Images.Add("iconFolder", RadiaServerTool.Properties.Resources.iconFolder);
+            treeviewIcons.Images.Add("iconLog", RadiaServerTool.Properties.Resources.iconLog);
+            treeviewIcons.Images.Add("iconIP", RadiaServerTool.Properties.Resources.iconIP);
+            treeviewIcons.Images.Add("iconProc", RadiaServerTool.Properties.Resources.iconProc);
 
             InitializeComponent();
 
@@ -677,7 +677,7 @@ namespace RadiaServerTool {
         private void treeMain_BeforeSelect(object sender, TreeViewCancelEventArgs e) {
             // types to check: userNode, logFileNode, ipNode
 
-            TreeNode curNode = (TreeNode)e.Node;
+            TreeNode curNode = e.Node;
 
             // Selected userNode ...
             if (e.Node.Tag.GetType().Equals(typeof(List<ServerLog>))) {
@@ -702,7 +702,7 @@ namespace RadiaServerTool {
         private void treeMain_AfterSelect(object sender, TreeViewEventArgs e) {
             // types to check: userNode, logFileNode, ipNode
 
-            TreeNode curNode = (TreeNode)e.Node;
+            TreeNode curNode = e.Node;
             // Selected userNode ...
             if (e.Node.Tag.GetType().Equals(typeof(List<ServerLog>))) {
                 _afterSelectUserNode(curNode);
@@ -731,7 +731,7 @@ namespace RadiaServerTool {
         private void treeRadish_BeforeSelect(object sender, TreeViewCancelEventArgs e) {
             // types to check: userNode, logFileNode, ipNode
 
-            TreeNode curNode = (TreeNode)e.Node;
+            TreeNode curNode = e.Node;
 
             // Selected userNode ...
             if (e.Node.Tag.GetType().Equals(typeof(List<RadishLog>))) {
@@ -751,7 +751,7 @@ namespace RadiaServerTool {
         private void treeRadish_AfterSelect(object sender, TreeViewEventArgs e) {
             // types to check: userNode, logFileNode, ipNode
 
-            TreeNode curNode = (TreeNode)e.Node;
+            TreeNode curNode = e.Node;
             // Selected userNode ...
             if (e.Node.Tag.GetType().Equals(typeof(List<RadishLog>))) {
                 _afterSelectRadishUserNode(curNode);

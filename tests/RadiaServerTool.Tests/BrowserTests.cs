@@ -138,7 +138,7 @@ namespace RadiaServerTool.Tests
         public void RadishTab_ShowsLogAddressAndNodeLines()
         {
             RadiaServerLogBrowser browser = Start();
-            FormParts.Get<TabControl>(browser, "tpRadish").SelectedIndex = 1;
+            FormParts.Get<TabControl>(browser, "tabMain").SelectedIndex = 1;
             TreeView tree = FormParts.Get<TreeView>(browser, "treeRadish");
             tree.SelectedNode = FormParts.Node(tree, location, "radish.log");
             Assert.Equal(SampleLogs.RadishLines, Shown(browser));
